@@ -36,9 +36,6 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
         {
             Log.WriteIfEnabled(LogCategory.Func, mSource, "Connect --->>>");
 
-            // The connectstr argument is overwritten here, so the controller is always opened at
-            // this fixed address and port whatever the caller passes.
-            connectstr = "10.0.0.100";
             int port = 701;
 
             mChannel.OpenCommEthernetTCP(connectstr, port);
@@ -68,12 +65,9 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
                 case LightTowerSignal.yellowsignal:
                     WriteDigital(signl, true);
                     break;
-                // Only redsignal, yellowsignal and buluebuzzer1 go through WriteDigital, and
-                // WriteDigital only logs. No output bit changes on this path.
                 case LightTowerSignal.buluebuzzer1:
                     WriteDigital(signl, true);
                     break;
-                // WriteTower also only logs, so TurnSignalOn changes no hardware for any signal.
                 case LightTowerSignal.greensignal:
                     WriteTower(signl, true);
                     break;
@@ -105,11 +99,13 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
                 case LightTowerSignal.buluebuzzer1:
                     WriteDigital(signl, false);
                     break;
-                // bluebuzzer2 has no case here and falls to the default, which does nothing.
                 case LightTowerSignal.greensignal:
                     WriteTower(signl, false);
                     break;
                 case LightTowerSignal.bluesignlamp:
+                    WriteTower(signl, false);
+                    break;
+                case LightTowerSignal.bluebuzzer2:
                     WriteTower(signl, false);
                     break;
                 default:
@@ -371,12 +367,14 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
         public void WriteDigital(LightTowerSignal signl, bool value)
         {
             Log.WriteIfEnabled(LogCategory.Func, mSource, "WriteDigital --->>> (signl:{0})", signl);
+            TurnLightTowerState(signl, value);
             Log.WriteIfEnabled(LogCategory.Func, mSource, "WriteDigital ---<<< ");
         }
 
         public void WriteTower(LightTowerSignal signl, bool value)
         {
             Log.WriteIfEnabled(LogCategory.Func, mSource, "WriteTower --->>> (signl:{0})", signl);
+            TurnLightTowerState(signl, value);
             Log.WriteIfEnabled(LogCategory.Func, mSource, "WriteTower ---<<< ");
         }
 

@@ -947,8 +947,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                     break;
 
             }
-            // The result is cast to Int32 for logging, so every branch must return a boxed Int32.
-            Log.WriteIfEnabled(LogCategory.INFORMATION, mSource, String.Format("ReadVariable result = {0}", (Int32)returnValue));
+            Log.WriteIfEnabled(LogCategory.INFORMATION, mSource, String.Format("ReadVariable result = {0}", returnValue));
             return returnValue;
         }
 
@@ -995,7 +994,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                     mChannel.WriteVariable(variableValue, "Swapping_Error", progBufferEnum, 0, 0);
                     break;
                 case WSVariableType.RzPosition:
-                    mChannel.WriteVariable(variableValue, "Swapping_Error", progBufferEnum, 0, 0);
+                    mChannel.WriteVariable(variableValue, "Rz_M", progBufferEnum, 0, 0);
                     break;
                 case WSVariableType.OriAbort:
                     mChannel.WriteVariable(variableValue, "Ori_Abort", progBufferEnum, 0, 0);
@@ -1029,6 +1028,11 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             }
             Log.WriteIfEnabled(LogCategory.DEBUG_INFO, mSource, "ReadInput --->>>(Value:{0})", value);
             return value;
+        }
+
+        public void ReadInput(InReg id)
+        {
+            throw new NotSupportedException();
         }
 
         public Double ReadVacuumSensor(Int32 id)

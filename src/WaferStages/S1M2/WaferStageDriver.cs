@@ -857,7 +857,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                     mChannel.WriteVariable(variableValue, "Swapping_Error", eBufferNo, 0, 0);
                     break;
                 case WSVariableType.AsynRzArray:
-                    mChannel.WriteVariable(variableValue, "Swapping_Error", eBufferNo, 0, 0);
+                    mChannel.WriteVariable(variableValue, "Rz_M", eBufferNo, 0, 0);
                     break;
                 case WSVariableType.AbortOrientation:
                     mChannel.WriteVariable(variableValue, "Ori_Abort", eBufferNo, 0, 0);
@@ -2120,8 +2120,8 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
         {
             Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "Move2Point4Stress  --->>>");
 
-            ACS.SPiiPlusNET.Axis[] vaxis = new ACS.SPiiPlusNET.Axis[1];
-            double[] vTarget = new double[1];
+            ACS.SPiiPlusNET.Axis[] vaxis = new ACS.SPiiPlusNET.Axis[Params.Count];
+            double[] vTarget = new double[Params.Count];
             try
             {
                 int timeout;

@@ -1,0 +1,33 @@
+using ACS.SPiiPlusNET;
+using Cimetrix.CimControlFramework.Configuration;
+using Cimetrix.Library;
+using Xunit;
+
+// The tests share the one simulated controller, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>The test's own connection to the simulated controller, and the configuration.</summary>
+    static class Controller
+    {
+        public static readonly Api Api = Open();
+
+        public static Branch Ws => ServiceLocator<IConfigurationClientService, ConfigurationClientService>.Service.GetBranch("ECS.WS");
+
+        public static Api Open()
+        {
+            var api = new Api();
+            api.OpenCommEthernetTCP("127.0.0.1", 701);
+            return api;
+        }
+
+        public static object Read(string name) => Api.ReadVariable(name);
+
+        public static int Word(string name) => (int)Api.ReadVariable(name);
+
+        public static void Write(string name, object value) => Api.WriteVariable(value, name);
+
+        public static double[] Doubles(string name) => (double[])Api.ReadVariable(name);
+    }
+}
