@@ -11,7 +11,7 @@ namespace Tests
     /// <summary>The test's own connection to the simulated controller, and the configuration.</summary>
     static class Controller
     {
-        public static readonly Api Api = Open();
+        public static readonly Api Acs = Open();
 
         public static Branch Ws => ServiceLocator<IConfigurationClientService, ConfigurationClientService>.Service.GetBranch("ECS.WS");
 
@@ -22,12 +22,12 @@ namespace Tests
             return api;
         }
 
-        public static object Read(string name) => Api.ReadVariable(name);
+        public static object Read(string name) => Acs.ReadVariable(name);
 
-        public static int Word(string name) => (int)Api.ReadVariable(name);
+        public static int Word(string name) => (int)Acs.ReadVariable(name);
 
-        public static void Write(string name, object value) => Api.WriteVariable(value, name);
+        public static void Write(string name, object value) => Acs.WriteVariable(value, name);
 
-        public static double[] Doubles(string name) => (double[])Api.ReadVariable(name);
+        public static double[] Doubles(string name) => (double[])Acs.ReadVariable(name);
     }
 }
