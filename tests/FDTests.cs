@@ -34,18 +34,8 @@ namespace Tests
             Write("ANALOG_INPUT", new[] { 0, factoryVacuum, pressure });
         }
 
-        private static void Place(AcsAxis axis, double position, bool enabled = true)
-        {
-            Acs.ToPoint(MotionFlags.ACSC_NONE, axis, position);
-            if (enabled)
-                Acs.Enable(axis);
-            else
-                Acs.Disable(axis);
-        }
 
-        private static bool Bit(string name, int bit) => (Word(name) >> bit & 1) == 1;
 
-        private static List<MotionParam> Points(params (Axis ax, double pos)[] points) => points.Select(p => new MotionParam { Ax = p.ax, Pos = p.pos }).ToList();
 
         [Fact]
         public void ControllerCallsBeforeConnectingReachTheCallerWithTheCode()

@@ -25,16 +25,7 @@ namespace Tests
             return stage;
         }
 
-        private static void Place(AcsAxis axis, double position, bool enabled)
-        {
-            Acs.ToPoint(MotionFlags.ACSC_NONE, axis, position);
-            if (enabled)
-                Acs.Enable(axis);
-            else
-                Acs.Disable(axis);
-        }
 
-        private static List<MotionParam> Points(params (Axis ax, double pos)[] points) => points.Select(p => new MotionParam { Ax = p.ax, Pos = p.pos }).ToList();
 
         [Fact]
         public void ControllerCallsBeforeConnectingReachTheCallerWithTheCode()
