@@ -257,7 +257,10 @@ namespace ACS.SPiiPlusNET
         public void EndSequenceM(Axis[] axes)
         {
             lock (Check())
-                axes.TakeWhile(a => a != Axis.ACSC_NONE).Select(Index).ToList();
+            {
+                foreach (Axis axis in axes.TakeWhile(a => a != Axis.ACSC_NONE))
+                    Index(axis);
+            }
         }
 
         public void WaitMotionEnd(Axis axis, int timeout)
