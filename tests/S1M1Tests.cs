@@ -54,8 +54,8 @@ namespace Tests
             Assert.Equal(150, Acs.GetFPosition(AcsAxis.ACSC_AXIS_2));
             Assert.Equal((0x12001).ToString(), Assert.Throws<Exception>(() => stage.AxisMovePosition(Axis.X, 150.5)).Message);
 
-            // A branch without the stage's parameters is logged, not thrown.
-            stage.DownloadMC(Ws.FindBranch("SWAP_wafer"));
+            // A branch without the stage's parameters reaches the caller.
+            Assert.Throws<NullReferenceException>(() => stage.DownloadMC(Ws.FindBranch("SWAP_wafer")));
         }
 
         [Fact]
@@ -151,7 +151,7 @@ namespace Tests
             Assert.Equal((0x12003).ToString(), Assert.Throws<Exception>(() => stage.AxisMoveRelative(Axis.Y, 1)).Message);
 
             Place(AcsAxis.ACSC_AXIS_2, 140, true);
-            Assert.Equal("12001", Assert.Throws<Exception>(() => stage.AxisMoveRelative(Axis.X, 15)).Message);
+            Assert.Equal((0x12001).ToString(), Assert.Throws<Exception>(() => stage.AxisMoveRelative(Axis.X, 15)).Message);
             stage.AxisMoveRelative(Axis.X, -15);
             Assert.Equal(125, Acs.GetFPosition(AcsAxis.ACSC_AXIS_2));
             stage.AxisMovePosition(Axis.X, -150);

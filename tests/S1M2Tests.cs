@@ -458,9 +458,8 @@ namespace Tests
             stage.Move2Point(Points((Axis.Rz, -90), (Axis.Z, 1)));
             stage.AxisSetVelocity(Axis.Y, 7);
             WaferStageStatus status = stage.GetStatus();
-            // The simulator's status order is X, Y, Z, Rz.
-            Assert.Equal(new[] { 3, 0, 1.0, -90 }, status.AxisSt.Select(a => a.ActualPosition));
-            Assert.Equal(7, status.AxisSt[1].Velocity);
+            Assert.Equal(new[] { 0, -90, 3, 1.0 }, status.AxisSt.Select(a => a.ActualPosition));
+            Assert.Equal(7, status.AxisSt[(int)Axis.Y].Velocity);
             Assert.Equal(3, stage.AxisFeedBackPosition(Axis.X));
 
             var sim = (WaferStageDriverSim)stage;

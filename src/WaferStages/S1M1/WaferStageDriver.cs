@@ -490,9 +490,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
                 msg += "Message:Please check your distance entered whether it is wrong. ";
                 msg += string.Format("ErrorCode:{0:x}", code);
                 Log.WriteIfEnabled(LogCategory.REGRESSION, "AxisMoveRelative", msg);
-                // This path reports the code as hex text ("12001"), while AxisMovePosition reports
-                // it in decimal.
-                throw new Exception(Convert.ToString(code, 16));
+                throw new Exception(code.ToString());
             }
 
             try
@@ -511,11 +509,10 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
             newRefPosition = this.mChannel.GetFPosition(this.mAX[(int)ax]);
 
             // After the move, the feedback position must be within 0.01 of the computed target.
-            // Otherwise 0x12005 is thrown as hex text.
             if (Math.Abs(newRefPosition - position) > 0.01)
             {
                 int code = 0x12005;
-                throw new Exception(Convert.ToString(code, 16));
+                throw new Exception(code.ToString());
             }
 
             Log.WriteIfEnabled(LogCategory.DEBUG, mSource, "AxisMoveRelative ---<<<");
@@ -952,16 +949,13 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
             throw new Exception(string.Format("0x{0:X}", ex.ErrorCode), ex);
         }
 
-        /// <summary>
-        /// This overload only logs and does not rethrow, so the method that caught the exception
-        /// goes on and returns its defaults.
-        /// </summary>
         private void ErorMsg(Exception ex)
         {
             string msg = "Error from " + ex.Source + "\n";
             msg += ex.Message + "\n";
             msg += "HRESULT:" + string.Format("0x{0:X}", ex.Message);
             Log.WriteIfEnabled(LogCategory.REGRESSION, this.mSource, msg);
+            throw ex;
         }
         #endregion
 

@@ -151,12 +151,10 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             Z.SetPosition = mZPosition;
             Z.Velocity = mZVelocity;
 
-            // The array order is X, Y, Z, Rz, which differs from the order the fields are filled
-            // in. Readers must index it in this order.
-            axisStatus[0] = X;
-            axisStatus[1] = Y;
-            axisStatus[2] = Z;
-            axisStatus[3] = Rz;
+            axisStatus[(int)Axis.X] = X;
+            axisStatus[(int)Axis.Y] = Y;
+            axisStatus[(int)Axis.Z] = Z;
+            axisStatus[(int)Axis.Rz] = Rz;
 
             waferStage.AxisSt = axisStatus;
             waferStage.ChuckVacuum = -0.6;
