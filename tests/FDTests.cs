@@ -34,9 +34,6 @@ namespace Tests
             Write("ANALOG_INPUT", new[] { 0, factoryVacuum, pressure });
         }
 
-
-
-
         [Fact]
         public void ControllerCallsBeforeConnectingReachTheCallerWithTheCode()
         {

@@ -25,8 +25,6 @@ namespace Tests
             return stage;
         }
 
-
-
         [Fact]
         public void ControllerCallsBeforeConnectingReachTheCallerWithTheCode()
         {
