@@ -99,8 +99,10 @@ namespace Tests
         public void SafeStatusConvertsTheSensors()
         {
             var stage = Configured();
-            Inputs(gripper: 165, sensors: 0x10 | 0x1000 | 0x2, vacuum: 32767);
+            Inputs(gripper: 165, sensors: 0x10 | 0x1000 | 0x2 | 0x4, vacuum: 32767);
             WaferStageStatus status = stage.GetSafeStatus();
+            Assert.True(status.LeftFan);
+            Assert.False(status.RightFan);
             Assert.True(status.LeftDoorOpen);
             Assert.False(status.RightDoorOpen);
             Assert.False(status.RobotExist);
@@ -113,6 +115,7 @@ namespace Tests
 
             Inputs(gripper: 165, sensors: 0x20 | 0x1);
             status = stage.GetSafeStatus();
+            Assert.False(status.LeftFan || status.RightFan);
             Assert.False(status.LeftDoorOpen);
             Assert.True(status.RightDoorOpen);
             Assert.True(status.RobotExist);
@@ -388,9 +391,9 @@ namespace Tests
                 stage.LightTowerChangeSignal(signal, SignalStatus.High);
                 Assert.Equal(1 << (int)signal, Word("DIGITAL_OUTPUT2"));
                 stage.LightTowerChangeSignal(signal, SignalStatus.Blink);
+                Assert.Equal(1 << (int)signal | 1 << (int)flash, Word("DIGITAL_OUTPUT2"));
                 stage.LightTowerChangeSignal(signal, SignalStatus.Low);
-                Assert.Equal(1 << (int)flash, Word("DIGITAL_OUTPUT2"));
-                Write("DIGITAL_OUTPUT2", 0);
+                Assert.Equal(0, Word("DIGITAL_OUTPUT2"));
             }
             foreach (var signal in new[] { Signal.UserCommand_Blue, Signal.UserCommand_Chamber })
             {
@@ -428,7 +431,7 @@ namespace Tests
             sim.Load();
             Assert.Equal("False False True", Flags());
             sim.PrepareUnLoad();
-            Assert.Equal("False False False", Flags());
+            Assert.Equal("False True False", Flags());
             sim.PrepareLoad();
             Assert.Equal("True True False", Flags());
             sim.UnLoad();

@@ -92,9 +92,9 @@ namespace Tests
                 tower.ChangeSignal(signal, SignalStatus.High);
                 Assert.Equal(1 << (int)signal, Word("DIGITAL_OUTPUT2"));
                 tower.ChangeSignal(signal, SignalStatus.Flash);
+                Assert.Equal(1 << (int)signal | 1 << (int)flash, Word("DIGITAL_OUTPUT2"));
                 tower.ChangeSignal(signal, SignalStatus.Low);
-                Assert.Equal(1 << (int)flash, Word("DIGITAL_OUTPUT2"));
-                Write("DIGITAL_OUTPUT2", 0);
+                Assert.Equal(0, Word("DIGITAL_OUTPUT2"));
             }
             foreach (var buzzer in new[] { Signal.buluebuzzer1, Signal.bluebuzzer2 })
             {

@@ -430,9 +430,9 @@ namespace Tests
                 stage.LightTowerChangeSignal(signal, SignalStatus.On);
                 Assert.Equal(1 << (int)signal, Word("DIGITAL_OUTPUT2"));
                 stage.LightTowerChangeSignal(signal, SignalStatus.Blink);
+                Assert.Equal(1 << (int)signal | 1 << (int)blink, Word("DIGITAL_OUTPUT2"));
                 stage.LightTowerChangeSignal(signal, SignalStatus.Off);
-                Assert.Equal(1 << (int)blink, Word("DIGITAL_OUTPUT2"));
-                Write("DIGITAL_OUTPUT2", 0);
+                Assert.Equal(0, Word("DIGITAL_OUTPUT2"));
             }
             foreach (var signal in new[] { Signal.StateGeen, Signal.StateGreen })
             {
@@ -471,7 +471,7 @@ namespace Tests
             sim.Load();
             Assert.Equal("False False True", Flags());
             sim.PrepareUnLoad();
-            Assert.Equal("False False False", Flags());
+            Assert.Equal("False True False", Flags());
             sim.PrepareLoad();
             Assert.Equal("True True False", Flags());
             sim.UnLoad();

@@ -189,6 +189,13 @@ namespace ACS.SPiiPlusNET
             }
         }
 
+        // The simulated controller latches no faults, so there is none to clear.
+        public void FaultClear(Axis axis)
+        {
+            lock (Check())
+                Index(axis);
+        }
+
         public MotorStates GetMotorState(Axis axis)
         {
             lock (Check())

@@ -22,8 +22,8 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
         private bool mBuzzer2Silence = false;
 
         /// <summary>
-        /// Serializes ChangeSignal calls so that the alarm flags and the register's
-        /// read-modify-write steps stay consistent with each other.
+        /// Serializes ChangeSignal and ClearAllStatus calls so that the alarm flags and the
+        /// register's read-modify-write steps stay consistent with each other.
         /// </summary>
         private object mLock = new object();
 
@@ -229,12 +229,12 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
                         else if (state == SignalStatus.Low)
                         {
                             TurnLightTowerState(LightTowerSignal.redsignal, false);
+                            TurnLightTowerState(LightTowerSignal.redsignalFlash, false);
                         }
                         else if (state == SignalStatus.Flash)
                         {
                             // This only sets the flash bit. The steady red bit is left as it was,
-                            // and a later Low clears only the steady bit, so the flash bit stays
-                            // set.
+                            // and a later Low clears both.
                             TurnLightTowerState(LightTowerSignal.redsignalFlash, true);
                         }
                         break;
@@ -246,6 +246,7 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
                         else if (state == SignalStatus.Low)
                         {
                             TurnLightTowerState(LightTowerSignal.yellowsignal, false);
+                            TurnLightTowerState(LightTowerSignal.yellowsignalFlash, false);
                         }
                         else if (state == SignalStatus.Flash)
                         {
@@ -260,6 +261,7 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
                         else if (state == SignalStatus.Low)
                         {
                             TurnLightTowerState(LightTowerSignal.greensignal, false);
+                            TurnLightTowerState(LightTowerSignal.greensignalFlash, false);
                         }
                         else if (state == SignalStatus.Flash)
                         {
@@ -274,6 +276,7 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
                         else if (state == SignalStatus.Low)
                         {
                             TurnLightTowerState(LightTowerSignal.bluesignlamp, false);
+                            TurnLightTowerState(LightTowerSignal.bluesignlampFlash, false);
                         }
                         else if (state == SignalStatus.Flash)
                         {
@@ -379,17 +382,23 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
         }
 
         /// <summary>
-        /// Clears every defined signal value from 0 to 31, including Flash bits. Values outside
-        /// that range are not touched.
+        /// Clears every defined signal value from 0 to 31, including Flash bits, and ends the
+        /// alarms. Values outside that range are not touched.
         /// </summary>
         public void ClearAllStatus()
         {
-            for (int i = 0; i <= 31; i++)
+            lock (mLock)
             {
-                if (Enum.IsDefined(typeof(LightTowerSignal), i))
+                for (int i = 0; i <= 31; i++)
                 {
-                    TurnLightTowerState((LightTowerSignal)i, false);
+                    if (Enum.IsDefined(typeof(LightTowerSignal), i))
+                    {
+                        TurnLightTowerState((LightTowerSignal)i, false);
+                    }
                 }
+                mIsGreen = false;
+                mIsRed = false;
+                mIsYellow = false;
             }
         }
     }

@@ -241,11 +241,13 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                 // Buffers are stopped on failure so that no start-up program keeps running after
                 // the exception.
                 StopAllBuffer();
+                StopBuffer(12);
                 ErorMsg(e);
             }
             catch (Exception e)
             {
                 StopAllBuffer();
+                StopBuffer(12);
                 ErorMsg(e);
             }
             Log.WriteIfEnabled(LogCategory.DEBUG_INFO, mSource, "Initialize ---<<<");
@@ -347,9 +349,6 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                         status.RightFan = true;
                         break;
                 }
-
-                status.LeftFan = true;
-                status.RightFan = true;
 
                 /******Check Door*******/
                 tempValue = (Int32)Equipment.Sensor.LeftDoor | (Int32)Equipment.Sensor.RightDoor;
@@ -901,7 +900,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             switch (variableType)
             {
                 case WSVariableType.Vacuum:
-                    returnValue = ReadDigitalOutput((Byte)OutputDigitalBoard.D1, 6);
+                    returnValue = ReadDigitalOutput((Byte)OutputDigitalBoard.D0Vac, 6);
                     break;
 
                 case WSVariableType.Gripper:
@@ -1575,6 +1574,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                         else if (state == Equipment.SignalStatus.Low)
                         {
                             TurnLightTowerState(LightTowerSignal.UserCommand_Red, false);
+                            TurnLightTowerState(LightTowerSignal.UserCommand_FlashRed, false);
 
                         }
                         else if (state == Equipment.SignalStatus.Blink)
@@ -1591,6 +1591,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                         else if (state == Equipment.SignalStatus.Low)
                         {
                             TurnLightTowerState(LightTowerSignal.UserCommand_Yellow, false);
+                            TurnLightTowerState(LightTowerSignal.UserCommand_FlashYellow, false);
 
                         }
                         else if (state == Equipment.SignalStatus.Blink)
@@ -1607,6 +1608,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                         else if (state == Equipment.SignalStatus.Low)
                         {
                             TurnLightTowerState(LightTowerSignal.UserCommand_Green, false);
+                            TurnLightTowerState(LightTowerSignal.UserCommand_FlashGreen, false);
 
                         }
                         else if (state == Equipment.SignalStatus.Blink)
@@ -1623,6 +1625,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                         else if (state == Equipment.SignalStatus.Low)
                         {
                             TurnLightTowerState(LightTowerSignal.UserCommand_Orange, false);
+                            TurnLightTowerState(LightTowerSignal.UserCommand_FlashOrange, false);
 
                         }
                         else if (state == Equipment.SignalStatus.Blink)

@@ -196,8 +196,8 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             status.ChuckVacuum = -0.6;
             status.FactoryPressure = 1.0;
             status.FactoryVacuum = -0.7;
-            // Maps the simulated wafer state onto the three presence flags; Init, NoWafer,
-            // OnTopPin and any unknown state all report no wafer.
+            // Maps the simulated wafer state onto the three presence flags; Init, NoWafer and
+            // any unknown state all report no wafer.
             switch (mSimulationStatus)
             {
                 case StageStatus.Init:
@@ -234,7 +234,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                     break;
                 case StageStatus.OnTopPin:
                     status.WaferLoadPosExist = false;
-                    status.WaferUnLoadPosExist = false;
+                    status.WaferUnLoadPosExist = true;
                     status.WaferOnStage = false;
                     break;
                 default:

@@ -544,8 +544,9 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
 
                 mChannel.ClearBuffer((ProgramBuffer)bufferNo, 1, 1000);
 
-                // Clears any latched faults and sets the default-connection flag before the axis
-                // is re-enabled.
+                // Clears any latched faults before the axis is re-enabled; the program clears them
+                // again and sets the default-connection flag.
+                mChannel.FaultClear((AcsAxis)axNo);
                 mChannel.AppendBuffer((ProgramBuffer)bufferNo, string.Format($"FCLEAR({axNo})"));
                 mChannel.AppendBuffer((ProgramBuffer)bufferNo, string.Format("MFLAGS({0}).#DEFCON = 1", axNo));
 

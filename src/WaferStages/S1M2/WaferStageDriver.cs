@@ -776,7 +776,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             switch (variableType)
             {
                 case WSVariableType.RobotStatus:
-                    result = ReadDigitalOutput(1, 6);
+                    result = ReadDigitalOutput(0, 6);
                     break;
                 case WSVariableType.PreAlignReady:
                     result = ReadDigitalOutput(0, 0);
@@ -1478,12 +1478,13 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                             else if (state == SignalStatus.Off)
                             {
                                 TurnLightTowerState(LightTowerSignal.StateYellow, false);
+                                TurnLightTowerState(LightTowerSignal.AlarmYellow, false);
                             }
                             else if (state == SignalStatus.Blink)
                             {
                                 // Blink is produced by switching on a separate output bit tied to
                                 // another signal, not by toggling this lamp. Blink does not clear
-                                // the steady output.
+                                // the steady output; Off clears both.
                                 TurnLightTowerState(LightTowerSignal.AlarmYellow, true);
                             }
                         }
@@ -1497,6 +1498,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                             else if (state == SignalStatus.Off)
                             {
                                 TurnLightTowerState(LightTowerSignal.StateOrange, false);
+                                TurnLightTowerState(LightTowerSignal.BarCode, false);
                             }
                             else if (state == SignalStatus.Blink)
                             {
@@ -1513,6 +1515,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                             else if (state == SignalStatus.Off)
                             {
                                 TurnLightTowerState(LightTowerSignal.StateBlue, false);
+                                TurnLightTowerState(LightTowerSignal.DetectFace, false);
                             }
                             else if (state == SignalStatus.Blink)
                             {
@@ -1529,6 +1532,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                             else if (state == SignalStatus.Off)
                             {
                                 TurnLightTowerState(LightTowerSignal.StateRed, false);
+                                TurnLightTowerState(LightTowerSignal.InZero, false);
                             }
                             else if (state == SignalStatus.Blink)
                             {

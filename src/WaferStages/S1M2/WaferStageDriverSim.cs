@@ -161,9 +161,9 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             waferStage.FactoryPressure = 1;
             waferStage.FactoryVacuum = -0.7;
 
-            // Only OnLowPin sets the load flag and only OnTopAndLowPin sets the unload flag.
-            // InTesting and OnTheStage report a wafer on the stage. Init, NoWafer, OnTopPin and
-            // Nosense all report no wafer anywhere.
+            // The low pins are the load position and the top pins the unload position.
+            // InTesting and OnTheStage report a wafer on the stage. Init, NoWafer and Nosense
+            // report no wafer anywhere.
             switch (mSimulationStatus)
             {
                 case StageStatus.Init:
@@ -198,7 +198,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                     break;
                 case StageStatus.OnTopPin:
                     waferStage.WaferLoadPosExist = false;
-                    waferStage.WaferUnLoadPosExist = false;
+                    waferStage.WaferUnLoadPosExist = true;
                     waferStage.WaferOnStage = false;
                     break;
                 default:
