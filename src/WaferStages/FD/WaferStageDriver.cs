@@ -130,10 +130,9 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             Log.WriteIfEnabled(LogCategory.DEBUG_INFO, mSource, "Connect --->>>");
             try
             {
-                // Connection timeout in milliseconds.
-                int m_nTimeout = 701;
+                int port = 701;
 
-                mChannel.OpenCommEthernetTCP(connectstr, m_nTimeout);
+                mChannel.OpenCommEthernetTCP(connectstr, port);
             }
             catch (ACSException e)
             {
@@ -1371,7 +1370,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             mMcBranch.FindBranch(String.Format("EFILM200FUStageMCEFILM200FUStageMC.move_params.mv_params_{0}_Mode.Rz", mode.ToString())).GetParameters("", vEncNameSList[(Int32)(Axis.AxisRz)]);
             mMcBranch.FindBranch(String.Format("EFILM200FUStageMCEFILM200FUStageMC.move_params.mv_params_{0}_Mode.Z", mode.ToString())).GetParameters("", vEncNameSList[(Int32)(Axis.AxisZ)]);
 
-            // The names come from the X list, and index i is used for every axis. All four config
+            // The names come from the Y list, and index i is used for every axis. All four config
             // lists must therefore hold the same parameters in the same order.
             for (int i = 0; i < vEncNameSList[0].Count(); i++)
             {

@@ -114,8 +114,8 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             Log.WriteIfEnabled(LogCategory.Debug, mSource, "Connect --->>>");
             try
             {
-                int timeout = 701;
-                mChannel.OpenCommEthernetTCP(connectstr, timeout);
+                int port = 701;
+                mChannel.OpenCommEthernetTCP(connectstr, port);
             }
             catch (ACSException ex)
             {
@@ -288,9 +288,9 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             WaferStageStatus status = new WaferStageStatus();
             try
             {
-                int doutData = ReadDigitalInput(1);
+                int inputData = ReadDigitalInput(1);
                 int bitdata = 0x000C;  // LeftFan 2, RightFan 3       0000 0000 0000 1100
-                int bitValue = bitdata & doutData;
+                int bitValue = bitdata & inputData;
                 // When neither fan bit is set, the default case leaves both fan flags false, as
                 // constructed.
                 switch (bitValue)
@@ -312,7 +312,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 }
 
                 bitdata = 0x0030;   // LeftDoorCloseAck 4 , RightDoorCloseAck 5    0000 0000 0011 0000
-                bitValue = bitdata & doutData;
+                bitValue = bitdata & inputData;
                 switch (bitValue)
                 {
                     case 0x0010:
@@ -332,7 +332,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 }
 
                 bitdata = 0x1000;   // H201_Extra_2  12 RobotExist                 0001 0000 0000 0000
-                bitValue = bitdata & doutData;
+                bitValue = bitdata & inputData;
                 // This input is active-low: a set bit 12 gives RobotExist = false, and a clear bit
                 // gives true.
                 if (bitValue == 0x1000)
@@ -341,7 +341,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                     status.RobotExist = true;
 
                 bitdata = 0x4000;    // H201_Extra_4  14  Pcw_leak                 0100 0000 0000 0000
-                bitValue = bitdata & doutData;
+                bitValue = bitdata & inputData;
                 // This input is active-low as well: a set bit 14 means no leak is reported.
                 if (bitValue == 0x4000)
                     status.PCWLeak = false;
@@ -435,7 +435,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
         public WaferStageStatus GetWaferExchangeStatus(ExchangeStatus status)
         {
             Log.WriteIfEnabled(LogCategory.Debug, mSource, "GetWaferStatusWithoutMove --->>>");
-            WaferStageStatus Out = new WaferStageStatus();
+            WaferStageStatus stageStatus = new WaferStageStatus();
             try
             {
                 switch (status)
@@ -443,19 +443,19 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                     case ExchangeStatus.Prepare:
                     case ExchangeStatus.WaferLoad:
                     case ExchangeStatus.WaferUnload:
-                        Out = GetSafeStatus();
+                        stageStatus = GetSafeStatus();
                         break;
                     case ExchangeStatus.WaferLoadId:
-                        Out.WaferOnStage = JudgeWaferExistOnStage();
+                        stageStatus.WaferOnStage = JudgeWaferExistOnStage();
                         break;
                     case ExchangeStatus.WaferDeviceUnload:
                         // JudgeWaferUnloadSuccessIM returns true when vacuum fell below the close
                         // limit, meaning no wafer. That is why it is inverted here to give
                         // WaferOnStage.
-                        Out.WaferOnStage = !JudgeWaferUnloadSuccessIM();
+                        stageStatus.WaferOnStage = !JudgeWaferUnloadSuccessIM();
                         break;
                     case ExchangeStatus.WaferDeviceLoad:
-                        Out.WaferOnStage = !JudgeWaferUnloadSuccessSS();
+                        stageStatus.WaferOnStage = !JudgeWaferUnloadSuccessSS();
                         break;
                     default:
                         break;
@@ -474,7 +474,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 ErorMsg(ex);
             }
             Log.WriteIfEnabled(LogCategory.Debug, mSource, "GetWaferStatusWithoutMove ---<<< ");
-            return Out;
+            return stageStatus;
         }
 
         public void Move2Point(List<MotionParam> Params)
@@ -735,17 +735,17 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
         public double AxisReferencePosition(Axis axis)
         {
             Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "AxisReferencePosition >> (Axis:{0})", axis.ToString());
-            double velocity = 0.0;
+            double position = 0.0;
             try
             {
-                velocity = mChannel.GetRPosition(mAX[(int)axis]);
+                position = mChannel.GetRPosition(mAX[(int)axis]);
             }
             catch (ACSException ex)
             {
                 ErorMsg(ex);
             }
-            Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "AxisReferencePosition << (Position:{0})", velocity);
-            return velocity;
+            Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "AxisReferencePosition << (Position:{0})", position);
+            return position;
         }
 
         public double AxisFeedBackPosition(Axis axis)
@@ -965,8 +965,8 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 // This is a read-modify-write of the whole output word, so the other output bits
                 // keep their current state. Another writer between the read and the write would
                 // have its change overwritten.
-                object MyChnlpVar = mChannel.ReadVariable("DIGITAL_OUTPUT", ProgramBuffer.ACSC_NONE, -1, -1);
-                int[] array = { (int)MyChnlpVar };
+                object outputValue = mChannel.ReadVariable("DIGITAL_OUTPUT", ProgramBuffer.ACSC_NONE, -1, -1);
+                int[] array = { (int)outputValue };
                 bitArray = new BitArray(array);
 
                 bitArray.Set(BitId, value);
@@ -1189,15 +1189,15 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
         public void EdgeAcq()
         {
             // Edge acquisition always uses program buffer 5 and waits up to 10 s for it to end.
-            int nChannelNo = 5;
+            int bufferNo = 5;
             int nProgramState;
-            nProgramState = (int)mChannel.GetProgramState((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), nChannelNo));
+            nProgramState = (int)mChannel.GetProgramState((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), bufferNo));
             if ((nProgramState & (int)ProgramStates.ACSC_PST_RUN) != 0)
             {
-                mChannel.StopBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), nChannelNo));
+                mChannel.StopBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), bufferNo));
             }
-            mChannel.RunBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), nChannelNo), null);
-            mChannel.WaitProgramEnd((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), nChannelNo), 10000);
+            mChannel.RunBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), bufferNo), null);
+            mChannel.WaitProgramEnd((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), bufferNo), 10000);
         }
 
         public void JogRz(Axis axis, double velocity)
@@ -1345,10 +1345,10 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                     // These are read as whole variables, without an index range, so the list sizes
                     // equal the controller array sizes, not rzIndex.
                     object rzResult = mChannel.ReadVariable("Rz_Start_Pos_S", ProgramBuffer.ACSC_NONE);
-                    object mChnlpVar = mChannel.ReadVariable("Rz_Index_M", ProgramBuffer.ACSC_NONE);
-                    rzIndex = (Int32)mChnlpVar;
+                    object rzIndexValue = mChannel.ReadVariable("Rz_Index_M", ProgramBuffer.ACSC_NONE);
+                    rzIndex = (Int32)rzIndexValue;
 
-                    Log.WriteIfEnabled(LogCategory.Debug, mSource, string.Format("Stress FSResult Count = {0}", mChnlpVar));
+                    Log.WriteIfEnabled(LogCategory.Debug, mSource, string.Format("Stress FSResult Count = {0}", rzIndexValue));
 
                     double[] vRzArray = (double[])mChannel.ReadVariable("Rz_M", ProgramBuffer.ACSC_NONE);
 
@@ -1592,8 +1592,8 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 BitArray bitArray = new BitArray(32);
                 // DIGITAL_OUTPUT2 carries the light tower. It is read-modify-written in the same
                 // way, so that only one lamp bit changes.
-                object MyChnlpVar = mChannel.ReadVariable("DIGITAL_OUTPUT2", ProgramBuffer.ACSC_NONE, -1, -1);
-                int[] array = { (int)MyChnlpVar };
+                object outputValue = mChannel.ReadVariable("DIGITAL_OUTPUT2", ProgramBuffer.ACSC_NONE, -1, -1);
+                int[] array = { (int)outputValue };
                 bitArray = new BitArray(array);
 
                 bitArray.Set(BitId, value);
@@ -1780,26 +1780,26 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
 
         private bool JudgeWaferUnloadSuccessIM()
         {
-            bool bWaferOnStage = false;
-            bWaferOnStage = JudgeVacuumOnState(mVacuumCloseValueLimit, false);
+            bool unloadSuccess = false;
+            unloadSuccess = JudgeVacuumOnState(mVacuumCloseValueLimit, false);
 
-            return bWaferOnStage;
+            return unloadSuccess;
         }
 
         private bool JudgeWaferUnloadSuccessSS()
         {
-            bool bWaferOnStage = false;
+            bool unloadSuccess = false;
             double useVacuumOpenValueLimit = mVacuumOpenValueLimit;
             if (Math.Abs(mVacuumOpenValue) > 0.0001)
                 useVacuumOpenValueLimit = mVacuumOpenValue * (1 + mVacuumOpenWithWaferIncreasePercent);
-            bWaferOnStage = JudgeVacuumOnState(useVacuumOpenValueLimit, false);
+            unloadSuccess = JudgeVacuumOnState(useVacuumOpenValueLimit, false);
 
-            return bWaferOnStage;
+            return unloadSuccess;
         }
 
         private bool JudgeVacuumOnState(double vacuumValueLimit, bool greaterThanSpecifiedValue = true)
         {
-            bool bWaferOnStage = false;
+            bool conditionMet = false;
             int nJudgeSleepTime = Cimetrix.Library.ServiceLocator<Cimetrix.CimControlFramework.Configuration.IConfigurationClientService,
                 Cimetrix.CimControlFramework.Configuration.ConfigurationClientService>.Service.GetParameterValue("ECS.WS.SWAP_wafer.VacuumJudgeSleepTime", 50);
             int nJudgeTimesLoad = Cimetrix.Library.ServiceLocator<Cimetrix.CimControlFramework.Configuration.IConfigurationClientService,
@@ -1840,7 +1840,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 {
                     if (vacuumValue > vacuumValueLimit)
                     {
-                        bWaferOnStage = true;
+                        conditionMet = true;
                         break;
                     }
                 }
@@ -1848,14 +1848,14 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 {
                     if (vacuumValue < vacuumValueLimit)
                     {
-                        bWaferOnStage = true;
+                        conditionMet = true;
                         break;
                     }
                 }
                 System.Threading.Thread.Sleep(nJudgeSleepTime);
             }
 
-            return bWaferOnStage;
+            return conditionMet;
         }
 
         private WaferStageStatus GetPositionAndGripperSensor(bool canPerformMove = false)
@@ -1904,11 +1904,11 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
 
         private bool GetGripperCloseStatus()
         {
-            int doutData = ReadDigitalInput(0);
+            int inputData = ReadDigitalInput(0);
             bool closed = true;
             // 0x5A means open and 0xA5 means closed. Any other pattern, such as a gripper between
             // positions, is reported as closed.
-            switch (doutData)
+            switch (inputData)
             {
                 case 0x5A:      // gripper open
                     closed = false;
@@ -1956,17 +1956,17 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             // The position must not be re-based while Rz is still moving, so this waits up to 10 s
             // for the motion to end first.
             mChannel.WaitMotionEnd(mAX[(int)Axis.Rz], timeout);
-            double targetPos = mChannel.GetFPosition(mAX[(int)Axis.Rz]);
-            Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "Current Position:{0}", targetPos);
+            double currentPosition = mChannel.GetFPosition(mAX[(int)Axis.Rz]);
+            Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "Current Position:{0}", currentPosition);
             // This rewrites the controller's feedback position, not the physical angle, so that
             // later Rz reads fall in (-360, 0]. It must run only after the motion has ended, which
             // the wait above guarantees.
-            if (targetPos > 0 || targetPos <= -360)
+            if (currentPosition > 0 || currentPosition <= -360)
             {
                 // Not In Predefined Rz Range
-                MathLib.StdRz0ToN360(ref targetPos);
-                mChannel.SetFPosition(mAX[(int)Axis.Rz], targetPos);
-                Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "Set Position:{0}", targetPos);
+                MathLib.StdRz0ToN360(ref currentPosition);
+                mChannel.SetFPosition(mAX[(int)Axis.Rz], currentPosition);
+                Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "Set Position:{0}", currentPosition);
             }
             Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "RzRangeStandardize ---<<<");
         }
@@ -2203,22 +2203,22 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
 
                 for (int i1 = 0; i1 < 4; i1++)
                 {
-                    string axisenum = "Axis." + ((Axis)Enum.ToObject(typeof(Axis), i1)).ToString();
-                    message = axisenum + "'s Enable Status is ";
+                    string axisName = "Axis." + ((Axis)Enum.ToObject(typeof(Axis), i1)).ToString();
+                    message = axisName + "'s Enable Status is ";
                     message += Convert.ToBoolean(mChannel.GetMotorState(mAX[i1]) & MotorStates.ACSC_MST_ENABLE).ToString();
 
                     Log.WriteIfEnabled(LogCategory.Information, mSource, message);
-                    message = axisenum + "'s SetPosition Status is ";
+                    message = axisName + "'s SetPosition Status is ";
                     message += mChannel.GetRPosition(mAX[i1]).ToString();
                     Log.WriteIfEnabled(LogCategory.Information, mSource, message);
 
-                    message = axisenum + "'s ActualPosition Status is ";
+                    message = axisName + "'s ActualPosition Status is ";
                     message += mChannel.GetFPosition(mAX[i1]).ToString();
                     Log.WriteIfEnabled(LogCategory.Information, mSource, message);
 
-                    message = axisenum + "'s MotorStates Status is ";
-                    var asb = mChannel.GetMotorState(mAX[i1]);
-                    message += asb.ToString();
+                    message = axisName + "'s MotorStates Status is ";
+                    var motorState = mChannel.GetMotorState(mAX[i1]);
+                    message += motorState.ToString();
 
                     Log.WriteIfEnabled(LogCategory.Information, mSource, message);
 

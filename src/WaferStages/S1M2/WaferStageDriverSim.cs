@@ -228,16 +228,16 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
         /// </summary>
         public void Move2Point(List<MotionParam> param)
         {
-                foreach (MotionParam qurParam in param)
+                foreach (MotionParam motionParam in param)
                 {
-                    if (qurParam.Ax == Axis.X)
-                        mXPosition = qurParam.Pos;
-                    else if (qurParam.Ax == Axis.Y)
-                        mYPosition = qurParam.Pos;
-                    else if (qurParam.Ax == Axis.Rz)
-                        mRzPosition = qurParam.Pos;
-                    else if (qurParam.Ax == Axis.Z)
-                        mZPosition = qurParam.Pos;
+                    if (motionParam.Ax == Axis.X)
+                        mXPosition = motionParam.Pos;
+                    else if (motionParam.Ax == Axis.Y)
+                        mYPosition = motionParam.Pos;
+                    else if (motionParam.Ax == Axis.Rz)
+                        mRzPosition = motionParam.Pos;
+                    else if (motionParam.Ax == Axis.Z)
+                        mZPosition = motionParam.Pos;
                 }
             }
             
@@ -577,7 +577,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             cmdp.FindBranch(string.Format("EFILM200FUStageMCEFILM200FUStageMC.move_params.mv_params_{0}_Mode.Y", mode.ToString())).GetParameters("", modeparam[(int)Axis.Y]);
             cmdp.FindBranch(string.Format("EFILM200FUStageMCEFILM200FUStageMC.move_params.mv_params_{0}_Mode.Rz", mode.ToString())).GetParameters("", modeparam[(int)Axis.Rz]);
             cmdp.FindBranch(string.Format("EFILM200FUStageMCEFILM200FUStageMC.move_params.mv_params_{0}_Mode.Z", mode.ToString())).GetParameters("", modeparam[(int)Axis.Z]);
-            // The parameter count is taken from the X list. Any axis list shorter than X throws at
+            // The parameter count is taken from the Y list. Any axis list shorter than Y throws at
             // modeparam[j][i].
             for (int i = 0; i < modeparam[0].Count(); i++)
             {
