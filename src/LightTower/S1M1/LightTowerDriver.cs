@@ -55,8 +55,6 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
         /// <param name="signl">信号灯类型，包括蜂鸣器，红灯等</param>
         public void TurnSignalOn(LightTowerSignal signl)
         {
-            // This variable is never read.
-            string moduleName = string.Empty;
             switch (signl)
             {
                 case LightTowerSignal.redsignal:
@@ -325,7 +323,7 @@ namespace TALTALOR.Peripheral.Norlerio.LightTower.S1M1
         private void TurnLightTowerState(LightTowerSignal signal, bool state)
         {
             if (signal != LightTowerSignal.plcService)
-                WriteOutput(1, byte.Parse(((int)signal).ToString()), state);
+                WriteOutput(1, (byte)signal, state);
         }
 
         /// <summary>

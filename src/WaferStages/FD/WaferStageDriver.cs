@@ -1016,7 +1016,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             Double value = 0;
             try
             {
-                Int32 index = (Int32)id;
+                Int32 index = id;
                 Object obValue = mChannel.ReadVariable("ANALOG_INPUT", ProgramBuffer.ACSC_NONE, index, index);
                 value = (Int32)obValue;
             }
@@ -1679,7 +1679,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             {
             }
             else
-                WriteOutputLightTower((Byte)OutputDigitalBoard.D1, Byte.Parse(((Int32)signal).ToString()), state);
+                WriteOutputLightTower((Byte)OutputDigitalBoard.D1, (Byte)signal, state);
         }
 
         private void WriteOutputLightTower(Byte id, Byte BitId, Boolean value)
@@ -2220,7 +2220,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             // A number that is not a defined buffer becomes ACSC_NONE.
             if (System.Enum.IsDefined(typeof(ACS.SPiiPlusNET.ProgramBuffer), i))
             {
-                return (ACS.SPiiPlusNET.ProgramBuffer)System.Enum.ToObject(typeof(ACS.SPiiPlusNET.ProgramBuffer), i);
+                return (ACS.SPiiPlusNET.ProgramBuffer)i;
             }
             else
                 return ACS.SPiiPlusNET.ProgramBuffer.ACSC_NONE;
@@ -2250,28 +2250,25 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             try
             {
 
-                Int32 ACSPLBufferNo = bufferNo;
-
-                if ((mChannel.GetProgramState((ProgramBuffer)ACSPLBufferNo) & ProgramStates.ACSC_PST_RUN) != 0)
+                if ((mChannel.GetProgramState((ProgramBuffer)bufferNo) & ProgramStates.ACSC_PST_RUN) != 0)
                 {
-                    mChannel.StopBuffer((ProgramBuffer)ACSPLBufferNo);
+                    mChannel.StopBuffer((ProgramBuffer)bufferNo);
                 }
 
                 // A null label starts the buffer from its beginning.
                 if (String.IsNullOrEmpty(label))
                 {
-                    String EtOrg = null;
-                    mChannel.RunBuffer((ProgramBuffer)ACSPLBufferNo, EtOrg);
+                    mChannel.RunBuffer((ProgramBuffer)bufferNo, null);
                 }
                 else
                 {
-                    mChannel.RunBuffer((ProgramBuffer)ACSPLBufferNo, label);
+                    mChannel.RunBuffer((ProgramBuffer)bufferNo, label);
                 }
 
                 // When wait is false, waitMillSeconds is ignored and the call returns as soon as
                 // the buffer has started.
                 if (wait)
-                    mChannel.WaitProgramEnd((ProgramBuffer)ACSPLBufferNo, waitMillSeconds);
+                    mChannel.WaitProgramEnd((ProgramBuffer)bufferNo, waitMillSeconds);
             }
             catch (ACSException e)
             {
@@ -2312,7 +2309,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                 // Incremental position events with 0.5 as the width argument, starting at pos,
                 // every interval, up to lastPoint. The call waits up to 5 s for the events to be
                 // armed.
-                mChannel.PegIncNT(MotionFlags.ACSC_AMF_WAIT, mAX[IMtoFD((Equipment.Axis)ax)], 0.5, pos, interval, lastPoint);
+                mChannel.PegIncNT(MotionFlags.ACSC_AMF_WAIT, mAX[IMtoFD(ax)], 0.5, pos, interval, lastPoint);
                 Int32 timeout = 5000;
                 mChannel.WaitPegReadyNT(mAX[IMtoFD(ax)], timeout);
             }
@@ -2438,7 +2435,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                 for (int j = 0; j < 4; j++)
                 {
                     Equipment.Axis ax;
-                    ax = (Equipment.Axis)System.Enum.ToObject(typeof(Equipment.Axis), j);
+                    ax = (Equipment.Axis)j;
                     var axName = "Axis." + ax.ToString();
                     ErrorStr = axName + "'s Enable Status is ";
                     ErrorStr += Convert.ToBoolean(mChannel.GetMotorState(mAX[IMtoFD(ax)]) & MotorStates.ACSC_MST_ENABLE).ToString();

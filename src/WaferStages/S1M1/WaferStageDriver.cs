@@ -843,7 +843,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
                     data &= mask;
 
                 Log.WriteIfEnabled(LogCategory.DEBUG, mSource, "Write Scalar:{0:x4}", data);
-                mChannel.WriteVariable((Object)data, "DIGITAL_OUTPUT", (ProgramBuffer)(-1), -1, -1, -1, -1);
+                mChannel.WriteVariable(data, "DIGITAL_OUTPUT", (ProgramBuffer)(-1), -1, -1, -1, -1);
             }
             catch (ACSException e)
             {

@@ -201,11 +201,11 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
 
                 // The start-up buffers run in this fixed order, each waited on, with time limits
                 // of 10 s, 300 s, 50 s and 50 s.
-                ExecuteBuffer(Convert.ToInt32((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), 9)), 10000);
-                ExecuteBuffer(Convert.ToInt32((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), 6)), 300000);
+                ExecuteBuffer(9, 10000);
+                ExecuteBuffer(6, 300000);
 
-                ExecuteBuffer(Convert.ToInt32((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), 3)), 50000);
-                ExecuteBuffer(Convert.ToInt32((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), 4)), 50000);
+                ExecuteBuffer(3, 50000);
+                ExecuteBuffer(4, 50000);
 
                 mChannel.CloseLogFile();
                 mChannel.CloseHistoryBuffer();
@@ -1133,15 +1133,15 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 }
 
                 int nProgramState;
-                nProgramState = (int)mChannel.GetProgramState((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), mACSPLCenteringAndOrientationBufferNo));
+                nProgramState = (int)mChannel.GetProgramState((ProgramBuffer)mACSPLCenteringAndOrientationBufferNo);
                 // A program already running in the buffer is stopped first, because it must not be
                 // running when the buffer is started.
                 if ((nProgramState & (int)ProgramStates.ACSC_PST_RUN) != 0)
                 {
-                    mChannel.StopBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), mACSPLCenteringAndOrientationBufferNo));
+                    mChannel.StopBuffer((ProgramBuffer)mACSPLCenteringAndOrientationBufferNo);
                 }
 
-                mChannel.RunBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), mACSPLCenteringAndOrientationBufferNo), label);
+                mChannel.RunBuffer((ProgramBuffer)mACSPLCenteringAndOrientationBufferNo, label);
 
                 int timeout = 6000;
                 // The timeout is 6 s for orientation and 3,100 s for stress.
@@ -1149,7 +1149,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 {
                     timeout = 3100000;
                 }
-                mChannel.WaitProgramEnd((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), mACSPLCenteringAndOrientationBufferNo), timeout);
+                mChannel.WaitProgramEnd((ProgramBuffer)mACSPLCenteringAndOrientationBufferNo, timeout);
                 for (int i = 0; i < 4; i++)
                 {
                     status.AxisSt[i].Enable = Convert.ToBoolean(mChannel.GetMotorState(mAX[i]) & MotorStates.ACSC_MST_ENABLE);
@@ -1166,14 +1166,14 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             {
                 // On failure the buffer is stopped and all motion is killed before the error is
                 // passed on.
-                mChannel.StopBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), mACSPLCenteringAndOrientationBufferNo));
+                mChannel.StopBuffer((ProgramBuffer)mACSPLCenteringAndOrientationBufferNo);
                 mChannel.KillAll();
                 Log.WriteIfEnabled(LogCategory.Error, mSource, "Catch ACSException");
                 ErorMsg(ex);
             }
             catch (Exception ex)
             {
-                mChannel.StopBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), mACSPLCenteringAndOrientationBufferNo));
+                mChannel.StopBuffer((ProgramBuffer)mACSPLCenteringAndOrientationBufferNo);
                 mChannel.KillAll();
                 Log.WriteIfEnabled(LogCategory.Error, mSource, "Catch Exception");
                 ErorMsg(ex);
@@ -1191,13 +1191,13 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             // Edge acquisition always uses program buffer 5 and waits up to 10 s for it to end.
             int bufferNo = 5;
             int nProgramState;
-            nProgramState = (int)mChannel.GetProgramState((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), bufferNo));
+            nProgramState = (int)mChannel.GetProgramState((ProgramBuffer)bufferNo);
             if ((nProgramState & (int)ProgramStates.ACSC_PST_RUN) != 0)
             {
-                mChannel.StopBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), bufferNo));
+                mChannel.StopBuffer((ProgramBuffer)bufferNo);
             }
-            mChannel.RunBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), bufferNo), null);
-            mChannel.WaitProgramEnd((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), bufferNo), 10000);
+            mChannel.RunBuffer((ProgramBuffer)bufferNo, null);
+            mChannel.WaitProgramEnd((ProgramBuffer)bufferNo, 10000);
         }
 
         public void JogRz(Axis axis, double velocity)
@@ -1436,7 +1436,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
 
             try
             {
-                mChannel.StopBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), aCSPLBufferNo));
+                mChannel.StopBuffer((ProgramBuffer)aCSPLBufferNo);
 
             }
             catch (ACSException ex)
@@ -1581,7 +1581,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             // The signal's enum value is used directly as the bit number on output board 1. Buzzer
             // never writes an output.
             if (signal != LightTowerSignal.Buzzer)
-                WriteOutputLightTower((byte)1, byte.Parse(((int)signal).ToString()), state);
+                WriteOutputLightTower((byte)1, (byte)signal, state);
         }
 
         private void WriteOutputLightTower(byte id, byte BitId, bool value)
@@ -2013,7 +2013,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             // without a buffer.
             if (Enum.IsDefined(typeof(ProgramBuffer), i))
             {
-                return (ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), i);
+                return (ProgramBuffer)i;
             }
             else
                 return ProgramBuffer.ACSC_NONE;
@@ -2032,22 +2032,21 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
 
             try
             {
-                int index = bufferNo;
                 // A running buffer is stopped before it is restarted.
-                if ((mChannel.GetProgramState((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), index)) & ProgramStates.ACSC_PST_RUN) != 0)
-                    mChannel.StopBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), index));
+                if ((mChannel.GetProgramState((ProgramBuffer)bufferNo) & ProgramStates.ACSC_PST_RUN) != 0)
+                    mChannel.StopBuffer((ProgramBuffer)bufferNo);
 
                 if (string.IsNullOrEmpty(label))
                 {
-                    mChannel.RunBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), index), null);
+                    mChannel.RunBuffer((ProgramBuffer)bufferNo, null);
                 }
                 else
                 {
-                    mChannel.RunBuffer((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), index), label);
+                    mChannel.RunBuffer((ProgramBuffer)bufferNo, label);
                 }
                 // With wait set to false, this returns right after starting the buffer.
                 // waitMillSeconds is then ignored.
-                if (wait) mChannel.WaitProgramEnd((ProgramBuffer)Enum.ToObject(typeof(ProgramBuffer), index), waitMillSeconds);
+                if (wait) mChannel.WaitProgramEnd((ProgramBuffer)bufferNo, waitMillSeconds);
             }
             catch (ACSException ex)
             {
@@ -2203,7 +2202,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
 
                 for (int i1 = 0; i1 < 4; i1++)
                 {
-                    string axisName = "Axis." + ((Axis)Enum.ToObject(typeof(Axis), i1)).ToString();
+                    string axisName = "Axis." + ((Axis)i1).ToString();
                     message = axisName + "'s Enable Status is ";
                     message += Convert.ToBoolean(mChannel.GetMotorState(mAX[i1]) & MotorStates.ACSC_MST_ENABLE).ToString();
 
