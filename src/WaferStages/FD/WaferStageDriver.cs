@@ -554,7 +554,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                         {
                             String errorStr = "Message:The status of Axis " + Params[i].Ax.ToString() + " is false .\n";
                             Log.WriteIfEnabled(LogCategory.ERROR, String.Format("Move2Point-Axis{0}", Params[i].Ax), errorStr);
-                            throw new DeviceException(16008.ToString());
+                            throw new DeviceException(((Int32)ErrorCode.PARAMETER_INVALID).ToString());
                         }
                         if (pos > mAxisRange[(Int32)Params[i].Ax].Max || pos < mAxisRange[(Int32)Params[i].Ax].Min)
                         {
@@ -562,9 +562,9 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                             errorStr += "Message:The range of Axis " + Params[i].Ax.ToString() + " is " + mAxisRange[(Int32)Params[i].Ax].Min.ToString() + " to " + mAxisRange[(Int32)Params[i].Ax].Max.ToString() + ".\n";
                             errorStr += "Message:The position user specify is " + pos.ToString() + ".\n";
                             errorStr += "Message:Please check your position entered whether it is wrong. ";
-                            errorStr += string.Format("ErrorCode:{0:x}", 16033);
+                            errorStr += string.Format("ErrorCode:{0:x}", (Int32)ErrorCode.WAFER_STAGE_POSITION_OUT_OF_RANGE);
                             Log.WriteIfEnabled(LogCategory.ERROR, "AxisMovePosition", errorStr);
-                            throw new DeviceException(16033.ToString());
+                            throw new DeviceException(((Int32)ErrorCode.WAFER_STAGE_POSITION_OUT_OF_RANGE).ToString());
                         }
                         Log.WriteIfEnabled(LogCategory.DEBUG_INFO, "WaferStage", "Move Axis {0}, Target Position:{1}", Params[i].Ax.ToString(), pos);
                         // All moves are started before any wait, so the axes travel together.
@@ -638,7 +638,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             {
                 String errorStr = "Message:The status of Axis " + axis.ToString() + " is false .\n";
                 Log.WriteIfEnabled(LogCategory.ERROR, String.Format("Move2Point-Axis{0}", axis), errorStr);
-                throw new DeviceException(16008.ToString());
+                throw new DeviceException(((Int32)ErrorCode.PARAMETER_INVALID).ToString());
             }
             if (position > mAxisRange[(Int32)axis].Max || position < mAxisRange[(Int32)axis].Min)
             {
@@ -649,7 +649,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                 errorStr += "Message:Please check your position entered whether it is wrong. ";
                 errorStr += string.Format("ErrorCode:{0:x}", Code);
                 Log.WriteIfEnabled(LogCategory.ERROR, "AxisMovePosition", errorStr);
-                throw new DeviceException(16033.ToString());
+                throw new DeviceException(((Int32)ErrorCode.WAFER_STAGE_POSITION_OUT_OF_RANGE).ToString());
             }
             try
             {
@@ -698,7 +698,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
             {
                 String errorStr = "Message:The status of Axis " + axis.ToString() + " is false .\n";
                 Log.WriteIfEnabled(LogCategory.ERROR, String.Format("Move2Point-Axis{0}", axis), errorStr);
-                throw new DeviceException(16008.ToString());
+                throw new DeviceException(((Int32)ErrorCode.PARAMETER_INVALID).ToString());
             }
 
             Double pos;
@@ -724,7 +724,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                 errorStr += "Message:Please check your distance entered whether it is wrong. ";
                 errorStr += string.Format("ErrorCode:{0:x}", Code);
                 Log.WriteIfEnabled(LogCategory.ERROR, "AxisMoveRelative", errorStr);
-                throw new DeviceException(16033.ToString());
+                throw new DeviceException(((Int32)ErrorCode.WAFER_STAGE_POSITION_OUT_OF_RANGE).ToString());
             }
 
             try
@@ -2367,7 +2367,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                         {
                             String errorStr = "Message:The status of Axis " + Params[i].Ax.ToString() + " is false .\n";
                             Log.WriteIfEnabled(LogCategory.ERROR, String.Format("Move2Point-Axis{0}", Params[i].Ax), errorStr);
-                            throw new DeviceException(16008.ToString());
+                            throw new DeviceException(((Int32)ErrorCode.PARAMETER_INVALID).ToString());
                         }
 
                         if (pos[i] > mAxisRange[(Int32)Params[i].Ax].Max || pos[i] < mAxisRange[(Int32)Params[i].Ax].Min)
@@ -2376,9 +2376,9 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.FD
                             errorStr += "Message:The range of Axis " + Params[i].Ax.ToString() + " is " + mAxisRange[(Int32)Params[i].Ax].Min.ToString() + " to " + mAxisRange[(Int32)Params[i].Ax].Max.ToString() + ".\n";
                             errorStr += "Message:The position user specify is " + pos[i].ToString() + ".\n";
                             errorStr += "Message:Please check your position entered whether it is wrong. ";
-                            errorStr += string.Format("ErrorCode:{0:x}", 16033);
+                            errorStr += string.Format("ErrorCode:{0:x}", (Int32)ErrorCode.WAFER_STAGE_POSITION_OUT_OF_RANGE);
                             Log.WriteIfEnabled(LogCategory.ERROR, "AxisMovePosition", errorStr);
-                            throw new DeviceException(16033.ToString());
+                            throw new DeviceException(((Int32)ErrorCode.WAFER_STAGE_POSITION_OUT_OF_RANGE).ToString());
                         }
                     }
                     Log.WriteIfEnabled(LogCategory.DEBUG_INFO, "WaferStage", "Move Axis {0}, Target Position:{1}", Params[i].Ax.ToString(), pos[i]);

@@ -793,7 +793,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
                 int ind = (int)id;
                 // The result is cast straight to int, so ANALOG_INPUT must come back as an integer
                 // element.
-                Object inputValue = mChannel.ReadVariable("ANALOG_INPUT", (ProgramBuffer)(-1), ind, ind, -1, -1);
+                Object inputValue = mChannel.ReadVariable("ANALOG_INPUT", ProgramBuffer.ACSC_NONE, ind, ind, -1, -1);
                 position = factor * (int)inputValue + offset;
             }
             catch (ACSException e)
@@ -813,7 +813,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
                 int data = 0x0000;
                 // Read-modify-write of the whole DIGITAL_OUTPUT word, so other output bits keep
                 // their state. Another writer between the read and the write can be overwritten.
-                Object ret = mChannel.ReadVariable("DIGITAL_OUTPUT", (ProgramBuffer)(-1), -1, -1, -1, -1);
+                Object ret = mChannel.ReadVariable("DIGITAL_OUTPUT", ProgramBuffer.ACSC_NONE, -1, -1, -1, -1);
                 data = (int)ret;
                 Log.WriteIfEnabled(LogCategory.DEBUG, mSource, "Read Scalar:{0:x4}", data);
 
@@ -843,7 +843,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
                     data &= mask;
 
                 Log.WriteIfEnabled(LogCategory.DEBUG, mSource, "Write Scalar:{0:x4}", data);
-                mChannel.WriteVariable(data, "DIGITAL_OUTPUT", (ProgramBuffer)(-1), -1, -1, -1, -1);
+                mChannel.WriteVariable(data, "DIGITAL_OUTPUT", ProgramBuffer.ACSC_NONE, -1, -1, -1, -1);
             }
             catch (ACSException e)
             {
@@ -888,7 +888,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
                     value[j] = double.Parse(Params[j][i].Value);
 
                 Log.WriteIfEnabled(LogCategory.DEBUG, mSource, string.Format($"name:{name}, [{value[0]},{value[1]},{value[2]},{value[3]}]"));
-                mChannel.WriteVariable(value, name, (ProgramBuffer)(-1), -1, -1, -1, -1);
+                mChannel.WriteVariable(value, name, ProgramBuffer.ACSC_NONE, -1, -1, -1, -1);
             }
 
             Log.WriteIfEnabled(LogCategory.DEBUG, mSource, "SetMoveParams ---<<<");
@@ -913,7 +913,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M1
                     value[j] = double.Parse(Params[j][i].Value);
 
                 Log.WriteIfEnabled(LogCategory.DEBUG, mSource, $"name:{name}, [{value[0]},{value[1]},{value[2]},{value[3]}]");
-                mChannel.WriteVariable(value, name, (ProgramBuffer)(-1), -1, -1, -1, -1);
+                mChannel.WriteVariable(value, name, ProgramBuffer.ACSC_NONE, -1, -1, -1, -1);
             }
 
             Log.WriteIfEnabled(LogCategory.DEBUG, mSource, "SetCorTable ---<<<");

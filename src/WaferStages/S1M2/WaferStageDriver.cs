@@ -511,16 +511,16 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
 
                         }
                         Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "Move Axis {0}, Target Position:{1}", Params[i].Ax.ToString(), destination);
-                        // Flag value 0 gives an absolute move. Rz below uses flag value 2 with a
+                        // ACSC_NONE gives an absolute move. Rz below uses ACSC_AMF_RELATIVE with a
                         // relative distance.
-                        mChannel.ToPointAsync((MotionFlags)Enum.ToObject(typeof(MotionFlags), 0), axisEnum, destination);
+                        mChannel.ToPointAsync(MotionFlags.ACSC_NONE, axisEnum, destination);
                     }
                     else
                     {
                         double moveDistance = RzRouterStandardize(Params[i].Pos);
                         Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "Move Axis Rz, Relative distance:{0}", moveDistance);
 
-                        mChannel.ToPointAsync((MotionFlags)Enum.ToObject(typeof(MotionFlags), 2), axisEnum, moveDistance);
+                        mChannel.ToPointAsync(MotionFlags.ACSC_AMF_RELATIVE, axisEnum, moveDistance);
                     }
                 }
                 timeout = 5000;
@@ -590,7 +590,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 else
                 {
                     int timeout = 5000;
-                    mChannel.ToPoint((MotionFlags)Enum.ToObject(typeof(MotionFlags), 0), mAX[(int)axis], position);
+                    mChannel.ToPoint(MotionFlags.ACSC_NONE, mAX[(int)axis], position);
                     mChannel.WaitMotionEnd(mAX[(int)axis], timeout * 2);
                     Log.WriteIfEnabled(LogCategory.Information, mSource, "AxisMovePosition ---<<<");
                 }
@@ -645,7 +645,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                 int timeout = 5000;
                 // The original distance is commanded, not the normalised destination. Only the
                 // range check uses the normalised value.
-                mChannel.ToPoint((MotionFlags)Enum.ToObject(typeof(MotionFlags), 2), mAX[(int)axis], distance);
+                mChannel.ToPoint(MotionFlags.ACSC_AMF_RELATIVE, mAX[(int)axis], distance);
                 mChannel.WaitMotionEnd(mAX[(int)axis], timeout * 2);
                 mChannel.EndSequence(mAX[(int)axis]);
                 RzRangeStandardize();
@@ -1205,7 +1205,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             Log.WriteIfEnabled(LogCategory.Debug, mSource, "Jog --->>> (Axis:{0})", axis.ToString());
             try
             {
-                mChannel.Jog((MotionFlags)Enum.ToObject(typeof(MotionFlags), 4), mAX[(int)axis], velocity);
+                mChannel.Jog(MotionFlags.ACSC_AMF_VELOCITY, mAX[(int)axis], velocity);
             }
             catch (ACSException ex)
             {
@@ -1222,7 +1222,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             {
                 // The move goes to Destination at the given velocity, and the code waits up to 5 s
                 // for it to end.
-                mChannel.ExtToPoint((MotionFlags)Enum.ToObject(typeof(MotionFlags), 12), mAX[(int)axis], Destination, velocity, 0);
+                mChannel.ExtToPoint(MotionFlags.ACSC_AMF_VELOCITY | MotionFlags.ACSC_AMF_ENDVELOCITY, mAX[(int)axis], Destination, velocity, 0);
 
                 mChannel.WaitMotionEnd(mAX[(int)axis], timeout);
 
@@ -1581,7 +1581,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             // The signal's enum value is used directly as the bit number on output board 1. Buzzer
             // never writes an output.
             if (signal != LightTowerSignal.Buzzer)
-                WriteOutputLightTower((byte)1, (byte)signal, state);
+                WriteOutputLightTower((byte)OutputDigitalBoard.D1, (byte)signal, state);
         }
 
         private void WriteOutputLightTower(byte id, byte BitId, bool value)
@@ -1931,22 +1931,22 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
 
         private double GetFactoryVacuumValue()
         {
-            return ReadInput((byte)1);
+            return ReadInput((byte)Regulator.FactoryVacuum);
         }
 
         private double GetFactoryPressureValue()
         {
-            return ReadInput((byte)2);
+            return ReadInput((byte)Regulator.FactoryPressure);
         }
 
         private void TurnVacuumOpen()
         {
-            WriteOutput(((byte)0), ((byte)14), true);
+            WriteOutput((byte)OutputDigitalBoard.D0Vac, (byte)DOutputP0Bit.VacuumUp, true);
         }
 
         private void TurnVacuumClose()
         {
-            WriteOutput(((byte)0), ((byte)14), false);
+            WriteOutput((byte)OutputDigitalBoard.D0Vac, (byte)DOutputP0Bit.VacuumUp, false);
         }
 
         private void RzRangeStandardize()
@@ -2084,7 +2084,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
             {
                 // PEG is started at pos with the given interval up to lastPoint, using a pulse
                 // width of 0.5. The call then waits up to 5 s for PEG to be ready.
-                mChannel.PegIncNT((MotionFlags)Enum.ToObject(typeof(MotionFlags), 1), mAX[(int)ax], 0.5, pos, interval, lastPoint, -1, -1);
+                mChannel.PegIncNT(MotionFlags.ACSC_AMF_WAIT, mAX[(int)ax], 0.5, pos, interval, lastPoint, -1, -1);
                 int waitmilliseconds = 5000;
 
                 mChannel.WaitPegReadyNT(mAX[(int)ax], waitmilliseconds);
@@ -2164,7 +2164,7 @@ namespace TALTALOR.Peripheral.Norlerio.WaferStages.S1M2
                     Log.WriteIfEnabled(LogCategory.Debug, "WaferStage", "Move Axis {0}, Target Position:{1}", Params[i].Ax.ToString(), vTarget[i]);
                 }
                 // All listed axes start in one multi-axis command, so they begin together.
-                mChannel.ToPointMAsync((MotionFlags)Enum.ToObject(typeof(MotionFlags), 0), vaxis, vTarget);
+                mChannel.ToPointMAsync(MotionFlags.ACSC_NONE, vaxis, vTarget);
                 timeout = 5000;
                 for (int i = 0; i < Params.Count; i++)
                 {
