@@ -1,4 +1,4 @@
-// The drivers import this namespace; it holds no type of its own yet.
+// The drivers import this namespace; it holds no type of its own.
 namespace TALTALOR.Common.Exceptions
 {
 }
